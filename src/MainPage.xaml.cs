@@ -52,8 +52,8 @@ namespace VoiceReminder
             recordStatusPanel.Style = recordStatus_Empty;
 
             storageHelper = new StorageHelper();
-            // The history is loaded once here and appended to, then saved whole on each new
-            // reminder.
+            // The history is read again before each new reminder is added, since the list page may
+            // have deleted some since, then saved whole.
             reminderList = storageHelper.GetHistory();
         }
 
@@ -417,6 +417,7 @@ namespace VoiceReminder
             // History is saved only after the alarm is scheduled; if Add throws, the list and file
             // are left unchanged.
             Reminder newReminder = new Reminder { SoundFileName = soundfile, ReminderTime = dt, Duration = duration };
+            reminderList = storageHelper.GetHistory();
             reminderList.Add(newReminder);
             storageHelper.SaveHistory(reminderList);
         }
