@@ -52,8 +52,8 @@ namespace VoiceReminder
             recordStatusPanel.Style = recordStatus_Empty;
 
             storageHelper = new StorageHelper();
-            // The history is read again before each new reminder is added, since the list page may
-            // have deleted some since, then saved whole.
+            // The history is read again before each new reminder is added, as the list page may have
+            // deleted entries meanwhile, and then saved whole.
             reminderList = storageHelper.GetHistory();
         }
 

@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework.Content
 
 namespace Microsoft.Xna.Framework.Audio
 {
-    public enum AudioChannels { Mono = 1, Stereo = 2 }
+    public enum AudioChannels { Mono = 1 }
 
     public enum MicrophoneState { Started, Stopped }
 
