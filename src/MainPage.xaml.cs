@@ -124,6 +124,10 @@ namespace VoiceReminder
                 // Chunks from an earlier recording must not be joined onto the new one.
                 memoBufferCollection.Clear();    //Prepare the buffer list.
                 playback.Stop();    //Always stop the playback when prepare to record.
+                isPlaying = false;
+                isPaused = false;
+                playPattern.Visibility = Visibility.Visible;
+                pausePattern.Visibility = Visibility.Collapsed;
                 microphone.Start();
                 stopPattern.Visibility = Visibility.Visible;
                 recordPattern.Visibility = Visibility.Collapsed;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace VoiceReminder
 {
-    public class ReminderInfo
+    public class ReminderInfo : INotifyPropertyChanged
     {
         public ReminderInfo(String filename, long filesize, TimeSpan duration)
         {

@@ -69,6 +69,12 @@ namespace VoiceReminder.Tests
             var heard = File.ReadAllBytes(Speaker);
             Assert.InRange(heard.Length, 1.2 * 32000, 1.5 * 32000);
             Assert.Equal(Speech.Take(heard.Length), heard);
+
+            // A new recording made while the memo is paused plays from the start.
+            Run(Phone, "tap play", "tap playButton");
+            Record(Phone, 1.1);
+            Assert.Contains("Playing...", Run(Phone, "tap play", "show"));
+            Assert.Contains("Stopped", Run(Phone, "wait 1.5", "show"));
         }
 
         [Fact]

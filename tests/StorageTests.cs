@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Text;
 using Xunit;
 
@@ -60,6 +61,10 @@ namespace VoiceReminder.Tests
             var info = new ReminderInfo(utc, 0, TimeSpan.Zero);
             Assert.Equal("20260304050607089", info.FileName);
             Assert.Equal(utc.ToLocalTime(), info.DateTime);
+            string changed = null;
+            ((INotifyPropertyChanged)info).PropertyChanged += (sender, e) => changed = e.PropertyName;
+            info.IsPlaying = true;
+            Assert.Equal("IsPlaying", changed);
         }
     }
 }
