@@ -41,9 +41,6 @@ namespace VoiceReminder
             microphone = Microphone.Default;
             microphone.BufferReady += OnMicrophoneBufferReady;
 
-            System.Reflection.Module runtimeModule = System.Reflection.Assembly.GetExecutingAssembly().ManifestModule;
-
-            runtimeModule.ToString();
             // Playback uses the microphone's sample rate in mono, so recorded bytes play back at
             // the right speed.
             playback = new DynamicSoundEffectInstance(microphone.SampleRate, AudioChannels.Mono);

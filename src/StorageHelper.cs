@@ -117,8 +117,6 @@ namespace VoiceReminder
                     stream.Write(soundbuffer, 0, soundbuffer.Length);
 
                     UpdateWavHeader(stream);
-                    Uri backgroundImageURI = new Uri("Background.png", UriKind.Relative);
-
 
                     filename = "\\Applications\\Data\\" + GetProductId () +
                         "\\Data\\IsolatedStore\\" + filename;
