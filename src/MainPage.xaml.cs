@@ -395,8 +395,7 @@ namespace VoiceReminder
                  
                 // In the after mode the picker indexes equal the chosen counts, since item i holds
                 // the value i.
-                DateTime add1 = baseTime.AddDays(daysPicker.SelectedIndex);
-                dt = add1.AddHours(hoursPicker.SelectedIndex).AddMinutes(minutesPicker.SelectedIndex);
+                dt = baseTime.AddDays(daysPicker.SelectedIndex).AddHours(hoursPicker.SelectedIndex).AddMinutes(minutesPicker.SelectedIndex);
                 
             }
 
@@ -473,9 +472,8 @@ namespace VoiceReminder
 
         private void vibrateDevice()
         {
-            VibrateController vider = VibrateController.Default;
             // A 20 ms pulse acts as a short tap feedback for each button.
-            vider.Start(TimeSpan.FromMilliseconds(20));
+            VibrateController.Default.Start(TimeSpan.FromMilliseconds(20));
         }
     }
 }
