@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using Microsoft.Phone.Controls;
-using System.IO;
 using System.Xml.Linq;
 using System.Linq;
 
